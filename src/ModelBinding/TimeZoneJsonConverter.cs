@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -42,6 +43,6 @@ public class TimeZoneJsonConverter : JsonConverter<DateTime>
    {
       var local = value.Kind == DateTimeKind.Utc ? value.ToLocalTime() : value;
       // Write ISO 8601 string including local offset so clients can properly interpret
-      writer.WriteStringValue(local.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz"));
+      writer.WriteStringValue(local.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz", CultureInfo.InvariantCulture));
    }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -58,7 +59,7 @@ public class TimeZoneNewtonsoftJsonConverter : DateTimeConverterBase
       var dt = (DateTime)value;
       var local = dt.Kind == DateTimeKind.Utc ? dt.ToLocalTime() : dt;
       // Write ISO 8601 string including local offset so clients can properly interpret
-      writer.WriteValue(local.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz"));
+      writer.WriteValue(local.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz", CultureInfo.InvariantCulture));
    }
 
    public override bool CanConvert(Type objectType)

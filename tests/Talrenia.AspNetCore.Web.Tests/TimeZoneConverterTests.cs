@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
@@ -34,9 +35,19 @@ public class TimeZoneConverterTests
    {
       var (write, read) = Serializer(name);
 
-      var written = DateTimeOffset.Parse(System.Text.Json.JsonSerializer.Deserialize<string>(write(Instant))!);
-      Assert.Equal(Instant, written.UtcDateTime);
-      Assert.Equal(TimeZoneInfo.Local.GetUtcOffset(Instant), written.Offset);
+      var culture = CultureInfo.CurrentCulture;
+      CultureInfo.CurrentCulture = new CultureInfo("th-TH"); // Buddhist calendar: 2026 is 2569
+      try
+      {
+         var text = System.Text.Json.JsonSerializer.Deserialize<string>(write(Instant))!;
+         var written = DateTimeOffset.ParseExact(text, "yyyy-MM-ddTHH:mm:ss.fffzzz", CultureInfo.InvariantCulture);
+         Assert.Equal(Instant, written.UtcDateTime);
+         Assert.Equal(TimeZoneInfo.Local.GetUtcOffset(Instant), written.Offset);
+      }
+      finally
+      {
+         CultureInfo.CurrentCulture = culture;
+      }
       Assert.Equal($"[{write(Instant)},null]", write(new DateTime?[] { Instant, null }));
 
       var local = Instant.ToLocalTime();
