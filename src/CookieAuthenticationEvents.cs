@@ -39,11 +39,11 @@ public class CookieAuthenticationEvents<TUser>
 
       var id = principal.Identities.First();
 
-      var clm = principal.FindFirst(LastRefreshed);
+      var lastRefreshedClaim = principal.FindFirst(LastRefreshed);
 
       // if the timestamp is present and it's older then expiration,
       // then we need to force replacing the cookie.
-      if (clm != null && DateTimeOffset.TryParse(clm.Value, out var lastRefreshedTime))
+      if (lastRefreshedClaim != null && DateTimeOffset.TryParse(lastRefreshedClaim.Value, out var lastRefreshedTime))
       {
          if (DateTimeOffset.UtcNow - lastRefreshedTime > RefreshInterval)
          {

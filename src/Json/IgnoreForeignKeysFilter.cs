@@ -8,8 +8,8 @@ public class IgnoreForeignKeysFilter : IPropertyFilter
 {
    public bool ShouldIgnore(System.Reflection.MemberInfo member, JsonProperty property)
    {
-      var fkAttr = member.GetCustomAttribute<ForeignKeyAttribute>() != null;
-      var invAttr = member.GetCustomAttribute<InversePropertyAttribute>() != null;
-      return fkAttr || invAttr;
+      var hasForeignKey = member.GetCustomAttribute<ForeignKeyAttribute>() != null;
+      var hasInverseProperty = member.GetCustomAttribute<InversePropertyAttribute>() != null;
+      return hasForeignKey || hasInverseProperty;
    }
 }
